@@ -1,0 +1,41 @@
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
+using Valnovan.Monitoring.Agent.Collections;
+using Valnovan.Monitoring.Agent.Services;
+
+namespace Valnovan.Monitoring.Agent.Model;
+
+public partial class JsonTypes
+{
+    /// <summary>
+    /// Every type serialized through this context needs its own entry, and each closed generic form
+    /// must be listed separately; unlisted types have no generated metadata. The several nested
+    /// types all named References would produce clashing generated property names, so each gets an
+    /// explicit TypeInfoPropertyName. UseStringEnumConverter writes enums such as ActivityState as
+    /// their names rather than numbers.
+    /// </summary>
+    [JsonSourceGenerationOptions(UseStringEnumConverter = true)]
+    [JsonSerializable(typeof(ReportInformation))]
+    [JsonSerializable(typeof(ReportMessage<ReferentialReport.CompactFrames>))]
+    [JsonSerializable(typeof(ReportMessage<ReferentialReport.ExpandedFrames>))]
+    [JsonSerializable(typeof(CommandingReport.References), TypeInfoPropertyName = "CommandingReportReferences")]
+    [JsonSerializable(typeof(InstallationReport.References), TypeInfoPropertyName = "InstallationReportReferences")]
+    [JsonSerializable(typeof(InstallationRegister.References), TypeInfoPropertyName = "InstallationRegisterReferences")]
+    [JsonSerializable(typeof(PackagingReport.References), TypeInfoPropertyName = "PackagingReportReferences")]
+    [JsonSerializable(typeof(PackageFamily.References), TypeInfoPropertyName = "PackageFamilyReferences")]
+    [JsonSerializable(typeof(RecordDictionary<string, PackageFamily.References>), TypeInfoPropertyName = "RecordDictionaryStringPackageFamilyReferences")]
+    [JsonSerializable(typeof(Application.References), TypeInfoPropertyName = "ApplicationReferences")]
+    [JsonSerializable(typeof(RecordDictionary<string, Application.References>), TypeInfoPropertyName = "RecordDictionaryStringApplicationReferences")]
+    [JsonSerializable(typeof(ExecutionReport.References), TypeInfoPropertyName = "ExecutionReportReferences")]
+    [JsonSerializable(typeof(Executable.References), TypeInfoPropertyName = "ExecutableReferences")]
+    [JsonSerializable(typeof(RecordDictionary<string, Executable.References>), TypeInfoPropertyName = "RecordDictionaryStringExecutableReferences")]
+    [JsonSerializable(typeof(ReferentialReport))]
+    [JsonSerializable(typeof(DateTimeOffset))]
+    [JsonSerializable(typeof(ActivityState))]
+    [JsonSerializable(typeof(JsonObject))]
+    [JsonSerializable(typeof(JsonNode))]
+    private partial class JsonContextBase : JsonSerializerContext
+    {
+    }
+}

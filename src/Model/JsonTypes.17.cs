@@ -1,0 +1,38 @@
+using Valnovan.Monitoring.Agent.Collections;
+using Valnovan.Monitoring.Agent.Services;
+using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
+
+namespace Valnovan.Monitoring.Agent.Model;
+
+public partial class JsonTypes
+{
+    /// <summary>
+    /// Every type serialized through this context must be listed here, including each closed
+    /// generic such as a RecordDictionary instantiation. The nested types all named References need
+    /// a TypeInfoPropertyName, because otherwise each would get a generated property named
+    /// References and they would clash. UseStringEnumConverter writes enums by member name, so
+    /// renaming a member changes the JSON sent.
+    /// </summary>
+    [JsonSourceGenerationOptions(UseStringEnumConverter = true)]
+    [JsonSerializable(typeof(ReportInformation))]
+    [JsonSerializable(typeof(ReportMessage<ReferentialReport.CompactFrames>))]
+    [JsonSerializable(typeof(ReportMessage<ReferentialReport.ExpandedFrames>))]
+    [JsonSerializable(typeof(CommandingReport.References), TypeInfoPropertyName = "CommandingReportReferences")]
+    [JsonSerializable(typeof(InstallationReport.References), TypeInfoPropertyName = "InstallationReportReferences")]
+    [JsonSerializable(typeof(InstallationRegister.References), TypeInfoPropertyName = "InstallationRegisterReferences")]
+    [JsonSerializable(typeof(PackagingReport.References), TypeInfoPropertyName = "PackagingReportReferences")]
+    [JsonSerializable(typeof(PackageFamily.References), TypeInfoPropertyName = "PackageFamilyReferences")]
+    [JsonSerializable(typeof(RecordDictionary<string, PackageFamily.References>), TypeInfoPropertyName = "RecordDictionaryStringPackageFamilyReferences")]
+    [JsonSerializable(typeof(Application.References), TypeInfoPropertyName = "ApplicationReferences")]
+    [JsonSerializable(typeof(RecordDictionary<string, Application.References>), TypeInfoPropertyName = "RecordDictionaryStringApplicationReferences")]
+    [JsonSerializable(typeof(ExecutionReport.References), TypeInfoPropertyName = "ExecutionReportReferences")]
+    [JsonSerializable(typeof(Executable.References), TypeInfoPropertyName = "ExecutableReferences")]
+    [JsonSerializable(typeof(RecordDictionary<string, Executable.References>),TypeInfoPropertyName = "RecordDictionaryStringExecutableReferences")]
+    [JsonSerializable(typeof(ReferentialReport))]
+    [JsonSerializable(typeof(DateTimeOffset))]
+    [JsonSerializable(typeof(ActivityState))]
+    [JsonSerializable(typeof(JsonObject))]
+    [JsonSerializable(typeof(JsonNode))]
+    private partial class JsonContextBase : JsonSerializerContext; 
+}

@@ -1,0 +1,5 @@
+using Windows.Storage.Streams;
+
+namespace Valnovan.Monitoring.Agent.Model;
+
+public sealed partial record PackagingLogo;
