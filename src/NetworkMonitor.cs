@@ -5,7 +5,7 @@ using System.Runtime.Versioning;
 
 namespace Valnovan.Monitoring.Agent;
 
-public static class NetworkMonitor
+public static partial class NetworkMonitor
 {
     [SupportedOSPlatform("windows")]
     public static async ValueTask WaitForNextInternetAvailability(TimeSpan expiry, CancellationToken cancellationToken = default)
@@ -92,7 +92,7 @@ public static class NetworkMonitor
 
         public static void ReleaseNetworkListManager(INetworkListManager manager)
         {
-            if (manager is ComObject comObject)
+            if ((object)manager is ComObject comObject)
             {
                 // Releases the native reference now instead of at finalization; the manager must
                 // not be used afterwards.

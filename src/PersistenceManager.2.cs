@@ -42,6 +42,15 @@ public class PersistenceManager<TKey>
     private readonly Formatter formatter;
 
     /// <summary>
+    /// Creates a manager whose file names are made by the formatter and read back by the parser.
+    /// </summary>
+    public PersistenceManager(Parser parser, Formatter formatter)
+    {
+        this.parser = parser;
+        this.formatter = formatter;
+    }
+
+    /// <summary>
     /// The location that content will be stored in.
     /// </summary>
     public string Location { get; init; }
@@ -50,7 +59,7 @@ public class PersistenceManager<TKey>
     /// The password to use for content encryption, or <c>null</c> to denote
     /// unencrypted storage.
     /// </summary>
-    public string? Password { get; init; }
+    public string? Password { get; init; } = GetDefaultPassword();
 
 
     /// <summary>

@@ -30,9 +30,9 @@ public class ServiceApplication () : AgentApplication("Service", enableAuditLog:
         var app = builder.Build();
         // Health check: any GET on the root answers plain text "OK".
         app.MapGet("/", static () => "OK");
-        app.MapPost("/authenticate", (c) => DelegatedTokenSource.HandleDelegationRequest(c, source));
+        app.MapPost("/authenticate", (c) => DelegatedTokenSource.HandleDelegationRequest(c, source).AsTask());
 
         Log.Info($"Answering delegation requests on {ListenUrl}, with the certificate of {CertificateSubject}.");
-        await app.RunAsync();
+        await app.RunAsync(cancellationToken);
     }
 }

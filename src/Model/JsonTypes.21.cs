@@ -18,35 +18,6 @@ namespace Valnovan.Monitoring.Agent.Model;
 public partial class JsonTypes
 {
     /// <summary>
-    /// Enums are written as their names, not numbers. TypeInfoPropertyName is needed because
-    /// several nested types share the name References, and the generated properties would otherwise
-    /// collide.
-    /// </summary>
-    [JsonSourceGenerationOptions(UseStringEnumConverter = true)]
-    [JsonSerializable(typeof(ReportInformation))]
-    [JsonSerializable(typeof(ReportMessage<ReferentialReport.CompactFrames>))]
-    [JsonSerializable(typeof(ReportMessage<ReferentialReport.ExpandedFrames>))]
-    [JsonSerializable(typeof(CommandingReport.References), TypeInfoPropertyName = "CommandingReportReferences")]
-    [JsonSerializable(typeof(InstallationReport.References), TypeInfoPropertyName = "InstallationReportReferences")]
-    [JsonSerializable(typeof(InstallationRegister.References), TypeInfoPropertyName = "InstallationRegisterReferences")]
-    [JsonSerializable(typeof(PackagingReport.References), TypeInfoPropertyName = "PackagingReportReferences")]
-    [JsonSerializable(typeof(PackageFamily.References), TypeInfoPropertyName = "PackageFamilyReferences")]
-    [JsonSerializable(typeof(RecordDictionary<string, PackageFamily.References>), TypeInfoPropertyName = "RecordDictionaryStringPackageFamilyReferences")]
-    [JsonSerializable(typeof(Application.References), TypeInfoPropertyName = "ApplicationReferences")]
-    [JsonSerializable(typeof(RecordDictionary<string, Application.References>), TypeInfoPropertyName = "RecordDictionaryStringApplicationReferences")]
-    [JsonSerializable(typeof(ExecutionReport.References), TypeInfoPropertyName = "ExecutionReportReferences")]
-    [JsonSerializable(typeof(Executable.References), TypeInfoPropertyName = "ExecutableReferences")]
-    [JsonSerializable(typeof(RecordDictionary<string, Executable.References>), TypeInfoPropertyName = "RecordDictionaryStringExecutableReferences")]
-    [JsonSerializable(typeof(ReferentialReport))]
-    [JsonSerializable(typeof(DateTimeOffset))]
-    [JsonSerializable(typeof(ActivityState))]
-    [JsonSerializable(typeof(JsonObject))]
-    [JsonSerializable(typeof(JsonNode))]
-    private partial class JsonContextBase : JsonSerializerContext
-    {
-    }
-
-    /// <summary>
     /// Resolves type information from the source-generated context and wraps the creation of record collections.
     /// </summary>
     private class JsonContext : JsonContextBase, IJsonTypeInfoResolver

@@ -2,6 +2,7 @@ namespace Valnovan.Monitoring.Agent.Model;
 
 using Valnovan.Monitoring.Agent.Services;
 using Valnovan.Monitoring.Agent.Collections;
+using Valnovan.Monitoring.Agent.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
@@ -78,6 +79,7 @@ public partial class JsonTypes
         this.Timestamp = GetTypeInfo<DateTimeOffset>(options);
         this.Node = GetTypeInfo<JsonNode>(options);
         this.Object = GetTypeInfo<JsonObject>(options);
+        this.ProcessInformation = GetTypeInfo<ProcessInformation>(options);
     }
 
     #region Type metadata
@@ -98,6 +100,8 @@ public partial class JsonTypes
 
     public JsonTypeInfo<JsonObject> Object { get; }
 
+    public JsonTypeInfo<ProcessInformation> ProcessInformation { get; }
+
     private static JsonTypeInfo<T> GetTypeInfo<T>(JsonSerializerOptions options)
     {
         return (JsonTypeInfo<T>)options.GetTypeInfo(typeof(T));
@@ -110,22 +114,23 @@ public partial class JsonTypes
     [JsonSerializable(typeof(ReportInformation))]
     [JsonSerializable(typeof(ReportMessage<CompactFrames>))]
     [JsonSerializable(typeof(ReportMessage<ExpandedFrames>))]
-    [JsonSerializable(typeof(CommandingReport.References), TypeInfoPropertyName = $"{nameof(CommandingReport)}{nameof(CommandingReport.References)}")]
-    [JsonSerializable(typeof(InstallationReport.References), TypeInfoPropertyName = $"{nameof(InstallationReport)}{nameof(InstallationReport.References)}")]
-    [JsonSerializable(typeof(InstallationRegister.References), TypeInfoPropertyName = $"{nameof(InstallationRegister)}{nameof(InstallationRegister.References)}")]
-    [JsonSerializable(typeof(PackagingReport.References), TypeInfoPropertyName = $"{nameof(PackagingReport)}{nameof(PackagingReport.References)}")]
-    [JsonSerializable(typeof(PackageFamily.References), TypeInfoPropertyName = $"{nameof(PackageFamily)}{nameof(PackageFamily.References)}")]
-    [JsonSerializable(typeof(RecordDictionary<string, PackageFamily.References>), TypeInfoPropertyName = $"{nameof(RecordDictionary<,>)}{nameof(String)}{nameof(PackageFamily)}{nameof(PackageFamily.References)}")]
-    [JsonSerializable(typeof(Application.References), TypeInfoPropertyName = $"{nameof(Application)}{nameof(Application.References)}")]
-    [JsonSerializable(typeof(RecordDictionary<string, Application.References>), TypeInfoPropertyName = $"{nameof(RecordDictionary<,>)}{nameof(String)}{nameof(Application)}{nameof(Application.References)}")]
-    [JsonSerializable(typeof(ExecutionReport.References), TypeInfoPropertyName = $"{nameof(ExecutionReport)}{nameof(ExecutionReport.References)}")]
-    [JsonSerializable(typeof(Executable.References), TypeInfoPropertyName = $"{nameof(Executable)}{nameof(Executable.References)}")]
-    [JsonSerializable(typeof(RecordDictionary<string, Executable.References>), TypeInfoPropertyName = $"{nameof(RecordDictionary<,>)}{nameof(String)}{nameof(Executable)}{nameof(Executable.References)}")]
+    [JsonSerializable(typeof(CommandingReport.References), TypeInfoPropertyName = $"{nameof(CommandingReport)}{nameof(Model.CommandingReport.References)}")]
+    [JsonSerializable(typeof(InstallationReport.References), TypeInfoPropertyName = $"{nameof(InstallationReport)}{nameof(Model.InstallationReport.References)}")]
+    [JsonSerializable(typeof(InstallationRegister.References), TypeInfoPropertyName = $"{nameof(InstallationRegister)}{nameof(Model.InstallationRegister.References)}")]
+    [JsonSerializable(typeof(PackagingReport.References), TypeInfoPropertyName = $"{nameof(PackagingReport)}{nameof(Model.PackagingReport.References)}")]
+    [JsonSerializable(typeof(PackageFamily.References), TypeInfoPropertyName = $"{nameof(PackageFamily)}{nameof(Model.PackageFamily.References)}")]
+    [JsonSerializable(typeof(RecordDictionary<string, PackageFamily.References>), TypeInfoPropertyName = $"{nameof(RecordDictionary<,>)}{nameof(String)}{nameof(PackageFamily)}{nameof(Model.PackageFamily.References)}")]
+    [JsonSerializable(typeof(Application.References), TypeInfoPropertyName = $"{nameof(Application)}{nameof(Model.Application.References)}")]
+    [JsonSerializable(typeof(RecordDictionary<string, Application.References>), TypeInfoPropertyName = $"{nameof(RecordDictionary<,>)}{nameof(String)}{nameof(Application)}{nameof(Model.Application.References)}")]
+    [JsonSerializable(typeof(ExecutionReport.References), TypeInfoPropertyName = $"{nameof(ExecutionReport)}{nameof(Model.ExecutionReport.References)}")]
+    [JsonSerializable(typeof(Executable.References), TypeInfoPropertyName = $"{nameof(Executable)}{nameof(Model.Executable.References)}")]
+    [JsonSerializable(typeof(RecordDictionary<string, Executable.References>), TypeInfoPropertyName = $"{nameof(RecordDictionary<,>)}{nameof(String)}{nameof(Executable)}{nameof(Model.Executable.References)}")]
     [JsonSerializable(typeof(ReferentialReport))]
     [JsonSerializable(typeof(DateTimeOffset))]
     [JsonSerializable(typeof(ActivityState))]
     [JsonSerializable(typeof(JsonObject))]
     [JsonSerializable(typeof(JsonNode))]
+    [JsonSerializable(typeof(ProcessInformation))]
     [JsonSourceGenerationOptions(UseStringEnumConverter = true)]
     private partial class JsonContextBase : JsonSerializerContext
     {

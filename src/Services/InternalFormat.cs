@@ -6,9 +6,7 @@ using System.Runtime.Versioning;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization.Metadata;
-using Valnovan.Monitoring.Agent.IO.Compression;
 using Valnovan.Monitoring.Agent.Model;
-using Valnovan.Monitoring.Agent.Util;
 using Valnovan.Monitoring.Agent.Reflection;
 
 namespace Valnovan.Monitoring.Agent.Services

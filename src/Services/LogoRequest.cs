@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Text.Json.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
+using Valnovan.Monitoring.Agent.Model;
 
 namespace Valnovan.Monitoring.Agent.Services
 {

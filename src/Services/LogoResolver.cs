@@ -9,7 +9,6 @@ using System.Runtime.Versioning;
 using System.Threading;
 using System.Threading.Tasks;
 using Valnovan.Monitoring.Agent.Model;
-using Valnovan.Monitoring.Agent.Util;
 using Windows.Storage.Streams;
 
 namespace Valnovan.Monitoring.Agent.Services

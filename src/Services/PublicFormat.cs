@@ -281,14 +281,14 @@ public class PublicFormat : ReportingFormat<ReferentialReport.ExpandedFrames>
         // Entries that are not objects, have an unknown type or lack a required field are dropped
         // without error. The rest keep their order.
         var logos = icons.Select(i => (i, TryGetLogoRequest(i)))
-            .Where(a => a.Item2 is not default(LogoRequest))
+            .Where(a => a.Item2 is not default(Model.LogoRequest))
             .Select(a => a.Item2!)
             .ToList();
         
         return new ReportInformation { Logos = logos.AsRecord() };
     }
 
-    protected virtual LogoRequest? TryGetLogoRequest(JsonNode node)
+    protected virtual Model.LogoRequest? TryGetLogoRequest(JsonNode node)
     {
         if (node is not JsonObject obj) 
             return default;
@@ -305,7 +305,7 @@ public class PublicFormat : ReportingFormat<ReferentialReport.ExpandedFrames>
         };
     }
 
-    protected virtual PackageLogoRequest? TryGetPackageLogoRequest(JsonObject @object)
+    protected virtual Model.PackageLogoRequest? TryGetPackageLogoRequest(JsonObject @object)
     {
         if ((string?)@object["family"] is not string family)
             return default;
@@ -316,7 +316,7 @@ public class PublicFormat : ReportingFormat<ReferentialReport.ExpandedFrames>
         // An absent or null "size" leaves Size null.
         var size = (uint?)@object["size"];
 
-        return new PackageLogoRequest
+        return new Model.PackageLogoRequest
         {
             Family = family,
             Package = package,
@@ -324,7 +324,7 @@ public class PublicFormat : ReportingFormat<ReferentialReport.ExpandedFrames>
         };
     }
 
-    protected virtual ApplicationLogoRequest? TryGetApplicationLogoRequest(JsonObject @object)
+    protected virtual Model.ApplicationLogoRequest? TryGetApplicationLogoRequest(JsonObject @object)
     {
         if ((string?)@object["family"] is not string family)
             return default;
@@ -337,7 +337,7 @@ public class PublicFormat : ReportingFormat<ReferentialReport.ExpandedFrames>
         
         var size = (uint?)@object["size"];
 
-        return new ApplicationLogoRequest
+        return new Model.ApplicationLogoRequest
         {
             Family = family,
             Application = application,
@@ -346,7 +346,7 @@ public class PublicFormat : ReportingFormat<ReferentialReport.ExpandedFrames>
         };
     }
 
-    protected virtual ExecutionLogoRequest? TryGetExecutionLogoRequest(JsonObject @object)
+    protected virtual Model.ExecutionLogoRequest? TryGetExecutionLogoRequest(JsonObject @object)
     {
         if ((string?)@object["executable"] is not string executable)
             return default;
@@ -357,7 +357,7 @@ public class PublicFormat : ReportingFormat<ReferentialReport.ExpandedFrames>
         
         var size = (uint?)@object["size"];
 
-        return new ExecutionLogoRequest
+        return new Model.ExecutionLogoRequest
         {
             Executable = executable,
             Program = program,
@@ -365,7 +365,7 @@ public class PublicFormat : ReportingFormat<ReferentialReport.ExpandedFrames>
         };
     }
 
-    protected virtual InstallationLogoRequest? TryGetInstallationLogoRequest(JsonObject @object)
+    protected virtual Model.InstallationLogoRequest? TryGetInstallationLogoRequest(JsonObject @object)
     {
         // The target is matched to an InstallationTarget name in any letter case. Enum.TryParse
         // also accepts numeric strings.
@@ -377,7 +377,7 @@ public class PublicFormat : ReportingFormat<ReferentialReport.ExpandedFrames>
         
         var size = (uint?)@object["size"];
 
-        return new InstallationLogoRequest
+        return new Model.InstallationLogoRequest
         {
             Target = target,
             Id = id,

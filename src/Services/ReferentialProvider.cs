@@ -5,6 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Versioning;
 using Valnovan.Monitoring.Agent.Services;
 using Valnovan.Monitoring.Agent.Model;
+using Valnovan.Monitoring.Agent.Providers;
 using Valnovan.Monitoring.Agent.Reflection;
 using Windows.ApplicationModel;
 using Windows.Management.Deployment;
@@ -112,7 +113,7 @@ namespace Valnovan.Monitoring.Agent.Services
             )
             .ToList();
 
-            var packages = PackageInstance.FromPackages()
+            var packages = PackageInstance.FromSystem()
                 .ToList();
 
             // The cached instances are merged in and then cleared, so each one goes into exactly

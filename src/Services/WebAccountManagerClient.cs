@@ -20,7 +20,7 @@ namespace Valnovan.Monitoring.Agent.Services;
 /// Gets tokens through the Windows account broker for one provider, authority and client id. It
 /// tries silently first and falls back to an interactive prompt.
 /// </summary>
-public class WebAccountManagerClient
+public partial class WebAccountManagerClient
 {
     public string Provider { get; }
     public string Authority { get; }
