@@ -16,13 +16,11 @@ public class ReportingApplication() : AgentApplication("Reporting")
     public required AuthenticationSettings Authentication { get; init; }
     public required ReportingSettings Settings { get; init; }
 
-    /// <summary>Where the state of reporting is kept: a file per key.</summary>
-    public string Location { get; init; } = Path.Join(PersistenceManager.Root, "Reporting");
-
     protected override async ValueTask ExecuteInstance(CancellationToken cancellationToken = default)
     {
         var types = JsonTypes.Parse;
-        var persistence = new PersistenceManager<string>(TryParseKey, key => $"{key}.json") { Location = Location };
+        // The state of reporting is kept under the agent's root, a file per key.
+        var persistence = new PersistenceManager<string>(TryParseKey, key => $"{key}.json") { Location = Path.Join(PersistenceManager.Root, "Reporting") };
 
         using var endpoint = new HttpEndpointClient(Settings.Url, ITokenSource.CreateUser(Authentication));
         var resolver = ILogoResolver.Create();

@@ -32,7 +32,7 @@ public class CertificateIdentityStore : IIdentityStore
         if (string.IsNullOrEmpty(Subject)) return null;
 
         using var store = new X509Store(StoreName.My, OperatingSystem.IsWindows() ? StoreLocation.LocalMachine : StoreLocation.CurrentUser);
-        store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
+        store.Open(OpenFlags.ReadOnly);
 
         var now = DateTime.Now;
         var certificates = store.Certificates;
