@@ -22,11 +22,11 @@ public class ReportingTests(StubFixture stub)
     }
 
     /// <summary>Runs `report` through its command until the stand-in holds the given number of reports.</summary>
-    private async Task<JsonArray> Report(string format, int reports, string? path = null)
+    private async Task<JsonArray> Report(string format, int reports, string? path = null, string minutes = "0.05")
     {
         using var stop = new CancellationTokenSource();
         var run = Applications.Program.CreateCommand().Parse([
-            "report", "--url", $"{stub.Url}{path}", "--format", format, "--interval-minutes", "0.05", "--workers",
+            "report", "--url", $"{stub.Url}{path}", "--format", format, "--interval-minutes", minutes, "--workers",
             "--client-id", "test", "--certificate-url", $"{stub.Url}/token",
             "--delegation-url", $"{stub.Url}/delegation", "--token-url", $"{stub.Url}/exchange",
         ]).InvokeAsync(cancellationToken: stop.Token);
@@ -71,12 +71,12 @@ public class ReportingTests(StubFixture stub)
         await Report("Public", before + 1);
         var refused = DateTimeOffset.UtcNow;
 
-        // The stand-in answers 404 to reports below another path.
-        Assert.Equal(before + 1, (await Report("Public", 0, "/elsewhere")).Count);
+        // The stand-in answers 404 to reports below another path; each retry keeps what came before.
+        Assert.Equal(before + 1, (await Report("Public", 0, "/elsewhere", minutes: "0.02")).Count);
 
         var next = (await Report("Public", before + 2))[before + 1]!;
         Assert.DoesNotContain(Host, Executables(next));
-        Assert.True(DateTimeOffset.Parse((string)Activity(next, Host)!["aggregates"]!["worker"]!["earliest"]!) < refused.AddSeconds(5));
+        Assert.True(DateTimeOffset.Parse((string)Activity(next, Host)!["aggregates"]!["worker"]!["earliest"]!) < refused.AddSeconds(2.5));
     }
 
     private sealed class Endpoint(string reply) : IEndpointClient
