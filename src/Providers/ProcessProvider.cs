@@ -35,7 +35,7 @@ public class ProcessProvider
         while (await timer.WaitForNextTickAsync(cancellationToken).ConfigureAwait(false));
     }
 
-    public void Poll()
+    private void Poll()
     {
         var seen = new HashSet<(int, DateTime)>();
 
