@@ -25,7 +25,7 @@ public class ProcessProvider
     }
 
     /// <summary>The time between two polls.</summary>
-    public TimeSpan Interval { get; init; } = TimeSpan.FromSeconds(5);
+    private static readonly TimeSpan Interval = TimeSpan.FromSeconds(5);
 
     /// <summary>Polls at once, then every interval until cancelled.</summary>
     public async Task Run(CancellationToken cancellationToken = default)
