@@ -57,7 +57,7 @@ public class PersisenceManager<TKey> {
     public T? TryLoad<T>(TKey key, T? @default = null) where T : struct {
         try {
             var text = TryRead(key);
-            var value = text is null ? null : JsonSerializer.Deserialize<T>(text, JsonOptions.Parse);
+            T? value = text is null ? null : JsonSerializer.Deserialize<T>(text, JsonOptions.Parse);
             return value ?? @default;
         }
         catch { return @default; }

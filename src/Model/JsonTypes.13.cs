@@ -7,7 +7,7 @@ namespace Valnovan.Monitoring.Agent.Model;
 /// type must be added here before it is sent through this context. Each closed generic, such as
 /// each ReportMessage or RecordDictionary variant, needs its own entry.
 /// </summary>
-public class JsonTypes {
+public partial class JsonTypes {
     /// <summary>
     /// Enums such as ActivityState are written by member name, so renaming a member changes the
     /// JSON. Each nested type named References gets an explicit TypeInfoPropertyName because the

@@ -14,7 +14,7 @@ using JsonNode                = System.Text.Json.Nodes.JsonNode;
 /// their handling.
 /// </summary>
 
-public class JsonTypes
+public partial class JsonTypes
 {
     // Purpose of this class is merely to gather these SerializerContext
     // capabilities.

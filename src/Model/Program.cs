@@ -18,7 +18,7 @@ namespace Valnovan.Monitoring.Agent.Model;
 /// <summary>
 /// Holds the source-generated JSON serializer context used for report payloads.
 /// </summary>
-public class JsonTypes
+public partial class JsonTypes
 {
 	/// <summary>
 	/// Enums are written as their member names rather than numbers, so renaming an enum member
