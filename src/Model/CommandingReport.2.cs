@@ -26,13 +26,14 @@ public sealed record CommandingReport
     /// <summary>
     /// Builds a name-to-path map of every file in the PATH directories whose extension is in the
     /// PATHEXT set. Names are compared ignoring case, so "Git" and "git" count as one command.
+    /// With binary set, .exe files are skipped.
     /// </summary>
-    public static CommandingReport FromEnvironment()
+    public static CommandingReport FromEnvironment(bool binary = false)
     {
         var all = GetFullList("PATHEXT");
 
         var exe = all.ToHashSet(StringComparer.OrdinalIgnoreCase);
-        exe.Remove(".exe");
+        if (binary) exe.Remove(".exe");
 
         var dict = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
