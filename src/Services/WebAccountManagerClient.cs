@@ -162,10 +162,11 @@ public partial class WebAccountManagerClient
         {
             // Zero size, no border and zero opacity keep the owner window invisible, so only the
             // broker prompt shows.
-            var window = new Form
+            using var icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);
+            using var window = new Form
             {
                 Text = "Garmefen Web Authentication",
-                Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath),
+                Icon = icon,
 
                 Size = new System.Drawing.Size(0, 0),
                 FormBorderStyle = FormBorderStyle.None,

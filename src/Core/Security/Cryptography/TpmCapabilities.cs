@@ -27,7 +27,8 @@ public static partial class TpmCapabilities
 
         // An unreadable salt setting returns false, so the key counts as unsupported rather than
         // being assumed compatible.
-        return Interop.TryGetProperty(cng.Key.Handle, "PCP_PSS_SALT_SIZE", out uint saltSize)
+        using var handle = cng.Key.Handle;
+        return Interop.TryGetProperty(handle, "PCP_PSS_SALT_SIZE", out uint saltSize)
                && saltSize == 2u;
     }
 
