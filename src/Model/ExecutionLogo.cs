@@ -1,26 +1,62 @@
 using System;
-using System.Linq;
-using Valnovan.Monitoring.Agent.Collections;
-using System.Text.Json.Serialization;
-using System.Runtime.CompilerServices;
+using System.Diagnostics.CodeAnalysis;
+using System.Drawing;
+using System.IO;
+using Valnovan.Monitoring.Agent.IO;
 
-namespace Valnovan.Monitoring.Agent.Model
+namespace Valnovan.Monitoring.Agent.Model;
+
+public sealed record ExecutionLogo
 {
-    /// <summary> Handle an execution report. </summary>
-    /// <remarks> Note that this is the rusult of applying the filter. </remarks>
-    public partial record ExecutionReport
+    private string _path;
+
+    public required string Path
     {
-        /// <summary> All the executables of interest. </summary>
-        public RecordDictionary<string, Executable> Executables { get; init; } = new();
+        get => _path;
+        init => _path = value;
+    }
 
-        /// <summary> The fully resolved referential. </summary>
-        public record References
+    [SetsRequiredMembers]
+    private ExecutionLogo(ExecutionLogo original)
+    {
+        _path = original._path;
+    }
+
+    public ExecutionLogo()
+    {
+    }
+
+#pragma warning disable CA1416
+    /// <summary>
+    /// Icon extraction is Windows-only, hence the platform warning suppression. Index 0 is the
+    /// first icon in the file, and size 0 is rejected.
+    /// </summary>
+    public Icon TryGetIcon(uint size)
+    {
+        if (size is 0)
+            throw new ArgumentOutOfRangeException(nameof(size));
+        else
+            return Icon.ExtractIcon(Path, 0, (int)size);
+    }
+#pragma warning restore CA1416
+
+    /// <summary>
+    /// Returns null unless the resolved file's length maps to the given program id, so the icon
+    /// comes from the same program that Executable records.
+    /// </summary>
+    public static ExecutionLogo? FromFile(string executable, string program)
+    {
+        var path = PathExtensions.TryResolve(executable);
+        if (path is null)
+            return null;
+
+        var file = new FileInfo(path);
+        if (ExecutionSubject.GetProgram((ulong)file.Length) != program)
+            return null;
+
+        return new()
         {
-            /// <summary> The executables identified. </summary>
-            public RecordDictionary<string, Executable.References> Executables { get; init; } = new();
-
-            /// <summary> The default (empty) collection of references. </summary>
-            public static readonly References Empty = new() { Executables = new() };
-        }
+            Path = file.FullName,
+        };
     }
 }
