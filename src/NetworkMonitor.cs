@@ -111,7 +111,7 @@ public static partial class NetworkMonitor
 
         [GeneratedComInterface]
         [Guid("DCB00000-570F-4A9B-8D69-199FDBA5723B")]
-        internal partial interface INetworkListManager : INetworkObject
+        internal partial interface INetworkListManager : IDispatch
         {
             /// <summary>
             /// Calls go by slot, so member order must match the native interface.
@@ -129,44 +129,44 @@ public static partial class NetworkMonitor
 
         [GeneratedComInterface]
         [Guid("DCB00003-570F-4A9B-8D69-199FDBA5723B")]
-        internal partial interface INetworkCollection : INetworkObject
+        internal partial interface INetworkCollection : IDispatch
         {
         }
 
         [GeneratedComInterface]
         [Guid("DCB00002-570F-4A9B-8D69-199FDBA5723B")]
-        internal partial interface INetwork : INetworkObject
+        internal partial interface INetwork : IDispatch
         {
         }
 
         [GeneratedComInterface]
         [Guid("DCB00006-570F-4A9B-8D69-199FDBA5723B")]
-        internal partial interface INetworkConnectionCollection : INetworkObject
+        internal partial interface INetworkConnectionCollection : IDispatch
         {
         }
 
         [GeneratedComInterface]
         [Guid("DCB00005-570F-4A9B-8D69-199FDBA5723B")]
-        internal partial interface INetworkConnection : INetworkObject
+        internal partial interface INetworkConnection : IDispatch
         {
         }
 
         [GeneratedComInterface]
         [Guid("00020400-0000-0000-C000-000000000046")]
-        internal partial interface INetworkObject
+        internal partial interface IDispatch
         {
             /// <summary>
             /// These four slots fill the IDispatch methods so the derived interfaces line up; keep
             /// their order.
             /// </summary>
             [Obsolete("IDispatch type information count.")]
-            void Reserved1();
+            void GetTypeInfoCount();
             [Obsolete("IDispatch type information getter.")]
-            void Reserved2();
+            void GetTypeInfo();
             [Obsolete("IDispatch member resolver.")]
-            void Reserved3();
+            void GetIDsOfNames();
             [Obsolete("IDispatch member invoker.")]
-            void Reserved4();
+            void Invoke();
         }
 
         [Flags]
