@@ -7,8 +7,8 @@ namespace Valnovan.Monitoring.Agent.Core.Security.Cryptography;
 
 // Tells whether RSA-PSS signatures from a key use a salt length that matches
 // the digest size. Software keys always pass. Keys held by the TPM pass only
-// when their PCP_PSS_SALT_SIZE property can be read and equals the
-// hash-sized setting.
+// when their "PSS Salt Size" property (NCRYPT_PCP_PSS_SALT_SIZE_PROPERTY)
+// can be read and equals the hash-sized setting.
 public static partial class TpmCapabilities
 {
     [SupportedOSPlatform("windows")]
@@ -28,7 +28,7 @@ public static partial class TpmCapabilities
         // An unreadable salt setting returns false, so the key counts as unsupported rather than
         // being assumed compatible.
         using var handle = cng.Key.Handle;
-        return Interop.TryGetProperty(handle, "PCP_PSS_SALT_SIZE", out uint saltSize)
+        return Interop.TryGetProperty(handle, "PSS Salt Size", out uint saltSize)
                && saltSize == 2u;
     }
 
