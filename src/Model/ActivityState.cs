@@ -27,45 +27,45 @@ public record ActivityState
         // Pauses from all pausers are merged once and reused for every group and observation type.
         var pauses = ActivityMeasure.Union(Pauses.Values.SelectMany(m => m));
 
-        // Observation types whose merged measures are empty are skipped, so m[0] and m[^1] always
-        // exist. Extent sums section lengths, e.g. sections of 2h and 30min give 2h30min. Actors
-        // counts track values per type across the group's entries, not distinct actors. Groups
-        // without any aggregates are dropped even when workers is true.
+        // Observation types whose merged measures are empty are skipped, so measures[0] and
+        // measures[^1] always exist. Extent sums section lengths, e.g. sections of 2h and 30min give
+        // 2h30min. Actors counts track values per type across the group's entries, not distinct
+        // actors. Groups without any aggregates are dropped even when workers is true.
         var summaries = Entries
             .GroupBy(e => e.Actor.Group, e => e.Acquisition)
             .Select(g => (
                 g,
-                s: new ActivitySummary
+                summary: new ActivitySummary
                 {
                     Commands = g.SelectMany(e => e.Commands).ToHashSet().AsRecord(),
                     Execution = g.SelectMany(e => e.Execution).Where(e => execution?.Invoke(e) != false).ToHashSet().AsRecord(),
                     Packaging = g.SelectMany(e => e.Packaging).Where(p => packaging?.Invoke(p) != false).ToHashSet().AsRecord(),
                     Aggregates = g.Select(e => e.Tracks)
-                        .SelectMany(s => s)
-                        .GroupBy(s => s.Key, s => s.Value)
-                        .Select(g => new
+                        .SelectMany(tracks => tracks)
+                        .GroupBy(track => track.Key, track => track.Value)
+                        .Select(tracks => new
                         {
-                            g,
-                            m = ActivityMeasure.Union(g.SelectMany(m => m), pauses),
+                            tracks,
+                            measures = ActivityMeasure.Union(tracks.SelectMany(m => m), pauses),
                         })
-                        .Where(a => a.m.Count > 0)
+                        .Where(a => a.measures.Count > 0)
                         .Select(a => new
                         {
-                            a.g,
-                            a = new ActivityAggregate(a.m[0].Start, a.m[^1].End)
+                            a.tracks,
+                            aggregate = new ActivityAggregate(a.measures[0].Start, a.measures[^1].End)
                             {
-                                Extent = a.m.Aggregate(TimeSpan.Zero, (e, m) => e + (m.End - m.Start)),
-                                Sections = (uint)a.m.Count,
-                                Actors = (uint)a.g.Count(),
+                                Extent = a.measures.Aggregate(TimeSpan.Zero, (e, m) => e + (m.End - m.Start)),
+                                Sections = (uint)a.measures.Count,
+                                Actors = (uint)a.tracks.Count(),
                             },
                         })
-                        .Select(a => (Tag: a.g.Key, a.a))
-                        .ToDictionary(e => e.Tag, e => e.a)
+                        .Select(a => (Tag: a.tracks.Key, a.aggregate))
+                        .ToDictionary(e => e.Tag, e => e.aggregate)
                         .AsRecord(),
                 })
             )
-            .Where(a => a.s.Aggregates.Keys.Any(i => workers || i != ActivityObservation.Worker))
-            .ToDictionary(e => e.g.Key, e => e.s);
+            .Where(a => a.summary.Aggregates.Keys.Any(i => workers || i != ActivityObservation.Worker))
+            .ToDictionary(e => e.g.Key, e => e.summary);
 
         return new ActivityReport()
         {

@@ -14,11 +14,11 @@ public class ActivityTrack
     public static DateTimeOffset GetTime(DateTimeOffset time)
     {
         const int scale = 2; // low res
-        var timespan = TimeSpan.TicksPerSecond * scale;
-        var error = timespan / 2;
+        var step = TimeSpan.TicksPerSecond * scale;
+        var half = step / 2;
         // With scale 2 the step is 20,000,000 ticks; adding one second first rounds half up: 3.0 s
         // becomes 4 s, 2.9 s becomes 2 s.
-        return new DateTimeOffset((time.Ticks + error) / timespan * timespan, time.Offset);
+        return new DateTimeOffset((time.Ticks + half) / step * step, time.Offset);
     }
 
     public bool Begin(DateTimeOffset? time = null)
@@ -48,8 +48,8 @@ public class ActivityTrack
 
     public List<ActivityMeasure> Collect(DateTimeOffset? time = null)
     {
-        var time_ = time ?? DateTimeOffset.UtcNow;
-        if (Complete(time_)) Begin(time_); // preserve activity at the split
+        var split = time ?? DateTimeOffset.UtcNow;
+        if (Complete(split)) Begin(split); // preserve activity at the split
         var measures = Measures;
         Measures = [];
         return measures;

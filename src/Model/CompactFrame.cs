@@ -34,8 +34,8 @@ public static class CompactFrame
         {
             removals.Remove(id);
 
-            if (reference.TryGetValue(id, out var reference1)
-                && item.Equals(reference1)) continue;
+            if (reference.TryGetValue(id, out var referenceItem)
+                && item.Equals(referenceItem)) continue;
 
             updates[id] = item;
         }
@@ -93,35 +93,35 @@ public static class CompactFrame
                 removals[id] = frame.Removals;
         }
 
-        foreach (var (id, current1) in current)
+        foreach (var (id, currentItem) in current)
         {
-            var empty1 = empty(current1);
+            var emptyItem = empty(currentItem);
 
             // A new id is framed against the empty item, so all of its content can land in
             // updates.
-            if (!reference.TryGetValue(id, out var reference1))
+            if (!reference.TryGetValue(id, out var referenceItem))
             {
-                reference1 = empty1;
+                referenceItem = emptyItem;
             }
 
-            var frame = framer(current1, reference1);
+            var frame = framer(currentItem, referenceItem);
 
-            AddFrameEntry(id, frame, empty1);
+            AddFrameEntry(id, frame, emptyItem);
         }
 
         // Preserve removals
 
-        foreach (var (id, reference1) in reference)
+        foreach (var (id, referenceItem) in reference)
         {
             // Ids present on both sides were already framed above.
             if (current.ContainsKey(id)) continue;
 
-            var empty1 = empty(reference1);
+            var emptyItem = empty(referenceItem);
             // A vanished id is framed from empty to its reference, so the framer can report its
             // content as removals.
-            var frame = framer(empty1, reference1);
+            var frame = framer(emptyItem, referenceItem);
 
-            AddFrameEntry(id, frame, empty1);
+            AddFrameEntry(id, frame, emptyItem);
         }
 
         return new CompactFrame<RecordDictionary<TId, TItem>, RecordDictionary<TId, TReference>>

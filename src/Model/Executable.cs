@@ -33,14 +33,14 @@ public sealed record Executable
     public static Executable FromInstances(
         IEnumerable<ExecutableInstance> instances)
     {
-        var tuples = instances
+        var latest = instances
             .Select(i => new { i, id = ExecutionSubject.GetProgram(i.Program.Size) })
             .OrderByDescending(a => a.i.Timestamp)
             .Select(a => (id: a.id, a.i.Program, a.i.Timestamp))
             .DistinctBy(e => e.id)
             .ToList();
 
-        var programs = tuples.ToDictionary(e => e.id, e => e.Program);
+        var programs = latest.ToDictionary(e => e.id, e => e.Program);
 
         return new()
         {

@@ -31,9 +31,9 @@ public static class ExpandedFrame
 
         foreach (var (id, item) in current)
         {
-            if (!reference.TryGetValue(id, out var reference1))
+            if (!reference.TryGetValue(id, out var referenceItem))
                 additions[id] = item;
-            else if (!item.Equals(reference1))
+            else if (!item.Equals(referenceItem))
                 updates[id] = item;
         }
 

@@ -89,22 +89,22 @@ partial record PackageInstance
 				if (root is null)
 					return null;
 				
-				var xappsQuery = root.Elements(ns + "Application")
-					.Select(static (x) => new
+				var groups = root.Elements(ns + "Application")
+					.Select(static (element) => new
 					{
-						x,
-						id = (string?)x.Attribute("Id")
+						element,
+						id = (string?)element.Attribute("Id")
 					})
-					.Where(static (e) => e.id is not null)
-					.Select((f) => new
+					.Where(static (application) => application.id is not null)
+					.Select((application) => new
 					{
-						f,
-						group = TryGetGroup(family, f.id!)
+						application,
+						group = TryGetGroup(family, application.id!)
 					})
-					.Where(static (g) => g.group is not null);
+					.Where(static (application) => application.group is not null);
 				
-				return xappsQuery
-					.Select(static (h) => h.group!);
+				return groups
+					.Select(static (application) => application.group!);
 			}
 			catch
 			{
@@ -159,7 +159,7 @@ partial record PackageInstance
 		public static string? TryFormatApplicationUserModelId(string family, string application)
 		{
 			const int success = 0;
-			const int error_bad_length = 122;
+			const int error_insufficient_buffer = 122;
 
 			// The length counts the family, the application, one separator and the terminator. For
 			// example, a 20-character family and the application "App" give 25 chars.
@@ -178,7 +178,7 @@ partial record PackageInstance
 
 					// On 122 the call has written the required length into length, so the buffer
 					// is regrown to that size and the call is retried.
-					if (result is error_bad_length)
+					if (result is error_insufficient_buffer)
 					{
 						buffer = Marshal.ReAllocHGlobal(buffer, length * 2);
 						continue;
@@ -205,7 +205,7 @@ partial record PackageInstance
 			[NotNullWhen(true)] out string? application)
 		{
 			const int success = 0;
-			const int error_bad_length = 122;
+			const int error_insufficient_buffer = 122;
 	
 			// Neither part can be longer than the whole id, so each buffer gets the id length plus
 			// a terminator.
@@ -229,7 +229,7 @@ partial record PackageInstance
 					if (result is success)
 						break;
 
-					if (result is error_bad_length)
+					if (result is error_insufficient_buffer)
 					{
 						buffer = Marshal.ReAllocHGlobal(buffer.Value, (familyLength + applicationLength) * 2);
 						continue;

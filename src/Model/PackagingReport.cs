@@ -51,12 +51,12 @@ public sealed partial record PackagingReport
 			.Select((g) => new
 			{
 				g,
-				f = PackageFamily.FromInstances(g, static (o) => o[0])
+				family = PackageFamily.FromInstances(g, static (o) => o[0])
 			})
 			.Select((a) => new
 			{
 				a.g.Key,
-				Family = a.f
+				Family = a.family
 			});
 
 		// Keys cannot collide here because GroupBy has already made them unique.
@@ -76,7 +76,7 @@ public sealed partial record PackagingReport
 	/// </summary>
 	public CompactFrame<PackagingReport, References> CreateCompactFrame(PackagingReport reference)
 	{
-		var xframe = CompactFrame.CreateCompactFrame(
+		var frame = CompactFrame.CreateCompactFrame(
 			this.Families, reference.Families,
 			static (c, r) => c.CreateCompactFrame(r),
 			(i) => new PackageFamily() { Name = i.Name, Publisher = i.Publisher }
@@ -84,8 +84,8 @@ public sealed partial record PackagingReport
 		
 		return new CompactFrame<PackagingReport, References>()
 		{
-			Updates = new() { Families = xframe.Updates },
-			Removals = new() { Families = xframe.Removals },
+			Updates = new() { Families = frame.Updates },
+			Removals = new() { Families = frame.Removals },
 		};
 	}
 	
@@ -95,15 +95,15 @@ public sealed partial record PackagingReport
 	/// </summary>
 	public ExpandedFrame<PackagingReport> CreateExpandedFrame(PackagingReport reference)
 	{
-		var xframe = ExpandedFrame.CreateExpandedFrame(
+		var frame = ExpandedFrame.CreateExpandedFrame(
 			this.Families, reference.Families
 		);
 		
 		return new ExpandedFrame<PackagingReport>()
 		{
-			Additions = new() { Families = xframe.Additions },
-			Updates = new() { Families = xframe.Updates },
-			Removals = new() { Families = xframe.Removals },
+			Additions = new() { Families = frame.Additions },
+			Updates = new() { Families = frame.Updates },
+			Removals = new() { Families = frame.Removals },
 		};
 	}
 	

@@ -113,15 +113,15 @@ namespace Valnovan.Monitoring.Agent.Services
         {
             // The cancellation token is not passed on, so an open already started still runs to
             // completion.
-            var reader = await reference.OpenReadAsync();
+            var stream = await reference.OpenReadAsync();
 
             // The returned stream is handed to the content, which then owns it and disposes it
             // along with the content.
-            var content = new StreamContent(reader.AsStreamForRead())
+            var content = new StreamContent(stream.AsStreamForRead())
             {
                 Headers =
                 {
-                    ContentType = new MediaTypeHeaderValue(reader.ContentType),
+                    ContentType = new MediaTypeHeaderValue(stream.ContentType),
                 },
             };
 
@@ -137,18 +137,18 @@ namespace Valnovan.Monitoring.Agent.Services
         {
             // The buffer is not disposed here, because the returned content owns it and reads from
             // it later.
-            var reader = new MemoryStream();
+            var stream = new MemoryStream();
 
             // The bitmap is only needed to encode the PNG, so it is released right after the save.
             using (var bitmap = icon.ToBitmap())
             {
-                bitmap.Save(reader, ImageFormat.Png);
+                bitmap.Save(stream, ImageFormat.Png);
             }
 
             // Rewind after writing, or the content would start at the end and send an empty body.
-            reader.Position = 0;
+            stream.Position = 0;
 
-            var content = new StreamContent(reader)
+            var content = new StreamContent(stream)
             {
                 Headers =
                 {

@@ -212,9 +212,9 @@ public partial class WebAccountManagerClient
         thread.SetApartmentState(ApartmentState.STA);
         thread.Start();
         // The result is set before Close, so Join only waits for the form to shut down.
-        var r = await result.Task.ConfigureAwait(false);
+        var token = await result.Task.ConfigureAwait(false);
         thread.Join();
-        return r;
+        return token;
     }
 
     public async ValueTask<string?> AcquireToken(string resource, string scope, string? account = null, CancellationToken cancellationToken = default)

@@ -194,9 +194,9 @@ public static partial class AuthenticodeSignature
             }
 
             // CRYPT_PROVIDER_CERT holds the certificate context right after its size field.
-            var cert = Marshal.ReadIntPtr(certificate, IntPtr.Size);
+            var context = Marshal.ReadIntPtr(certificate, IntPtr.Size);
 
-            return cert == 0 ? null : new X509Certificate2(cert);
+            return context == 0 ? null : new X509Certificate2(context);
         }
 
         [LibraryImport("wintrust.dll")]
