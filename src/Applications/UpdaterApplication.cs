@@ -118,7 +118,7 @@ public partial class UpdaterApplication() : AgentApplication(application: "Updat
                 }
 
                 // A CheckMinutes of 0 makes the checks run back to back.
-                await Task.Delay(delay: TimeSpan.FromMinutes(value: (long)this.CheckMinutes), cancellationToken: cancellationToken);
+                await Task.Delay(delay: TimeSpan.FromMinutes(value: this.CheckMinutes), cancellationToken: cancellationToken);
             }
         }
         catch (OperationCanceledException)

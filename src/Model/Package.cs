@@ -16,12 +16,12 @@ public sealed record Package
     {
         var id = package.Id;
 
-        // Each PackageVersion part is a ushort, so the int casts always fit Version's non-negative
-        // range. The install date is converted to UTC and stored with a zero offset, and an empty
+        // Each PackageVersion part is a ushort, so it always fits Version's non-negative int range.
+        // The install date is converted to UTC and stored with a zero offset, and an empty
         // resource id becomes null.
         return new Package
         {
-            Version = new Version((int)id.Version.Major, (int)id.Version.Minor, (int)id.Version.Build, (int)id.Version.Revision),
+            Version = new Version(id.Version.Major, id.Version.Minor, id.Version.Build, id.Version.Revision),
             Architecture = $"{id.Architecture}",
             Date = package.InstalledDate.UtcDateTime,
             Description = PackageDescription.FromPackage(package),

@@ -137,7 +137,7 @@ partial record PackageInstance
 		);
 
 		// ToDictionary throws if two resolved applications share an Id.
-		var item = new PackageInstance()
+		return new PackageInstance()
 		{
 			Id = id.FullName,
 			Family = id.FamilyName,
@@ -149,8 +149,6 @@ partial record PackageInstance
 				.ToDictionary((e) => e.Id, (e) => ApplicationDescription.FromApplication(e.DisplayInfo))
 				.AsRecord()
 		};
-
-		return item;
 	}
 
 	[SupportedOSPlatform("windows")]

@@ -21,7 +21,7 @@ partial record PackagingLogo
 		try
 		{
 			var manager = new PackageManager();
-			var item = (Windows.ApplicationModel.Package?)manager.FindPackageForUser(string.Empty, package);
+			var item = manager.FindPackageForUser(string.Empty, package);
 			
 			if (item is null)
 				return null;
@@ -31,8 +31,7 @@ partial record PackagingLogo
 			if (item.Id.FamilyName != family)
 				return null;
 			
-			var reference = item.GetLogoAsRandomAccessStreamReference(new Size(size, size));
-			return reference;
+			return item.GetLogoAsRandomAccessStreamReference(new Size(size, size));
 		}
 		catch
 		{
@@ -66,8 +65,7 @@ partial record PackagingLogo
 			if (item.Package.Id.FullName != package)
 				return null;
 			
-			var reference = item.DisplayInfo.GetLogo(new Size(size, size));
-			return reference;
+			return item.DisplayInfo.GetLogo(new Size(size, size));
 		}
 		catch
 		{

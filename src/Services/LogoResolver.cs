@@ -117,15 +117,13 @@ namespace Valnovan.Monitoring.Agent.Services
 
             // The returned stream is handed to the content, which then owns it and disposes it
             // along with the content.
-            var content = new StreamContent(stream.AsStreamForRead())
+            return new StreamContent(stream.AsStreamForRead())
             {
                 Headers =
                 {
                     ContentType = new MediaTypeHeaderValue(stream.ContentType),
                 },
             };
-
-            return content;
         }
 
         /// <summary>Tries to get an icon content from the specified reference.</summary>
@@ -148,15 +146,13 @@ namespace Valnovan.Monitoring.Agent.Services
             // Rewind after writing, or the content would start at the end and send an empty body.
             stream.Position = 0;
 
-            var content = new StreamContent(stream)
+            return new StreamContent(stream)
             {
                 Headers =
                 {
                     ContentType = new MediaTypeHeaderValue("image/png"),
                 },
             };
-
-            return content;
         }
     }
 }

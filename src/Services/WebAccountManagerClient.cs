@@ -46,10 +46,9 @@ public partial class WebAccountManagerClient
 
     protected virtual async ValueTask<WebAccountProvider> GetProvider(CancellationToken cancellationToken = default)
     {
-        var provider = await WebAuthenticationCoreManager.FindAccountProviderAsync(Provider, Authority)
+        return await WebAuthenticationCoreManager.FindAccountProviderAsync(Provider, Authority)
             .AsTask(cancellationToken)
             .ConfigureAwait(false);
-        return provider;
     }
 
     protected virtual async ValueTask<IEnumerable<string>> GetAccounts(WebAccountProvider provider, CancellationToken cancellationToken = default)
@@ -89,14 +88,13 @@ public partial class WebAccountManagerClient
 
     protected virtual WebTokenRequest CreateRequest(WebAccountProvider provider, string resource, string scope)
     {
-        var request = new WebTokenRequest(provider, scope, ClientId)
+        return new WebTokenRequest(provider, scope, ClientId)
         {
             Properties = 
             {
                 { "resource", resource }
             }
         };
-        return request;
     }
 
     protected async ValueTask<(WebTokenRequest request, WebAccount? account)> PrepareTokenAcquisition(string resource, string scope, string? account = null, CancellationToken cancellationToken = default)
@@ -136,9 +134,8 @@ public partial class WebAccountManagerClient
     {
         var provider = await GetProvider(cancellationToken)
             .ConfigureAwait(false);
-        var accounts = await GetAccounts(provider, cancellationToken)
+        return await GetAccounts(provider, cancellationToken)
             .ConfigureAwait(false);
-        return accounts;
     }
 
     public async ValueTask<string?> TryAcquireSilentToken(string resource, string scope, string? account = null, CancellationToken cancellationToken = default)
@@ -225,9 +222,8 @@ public partial class WebAccountManagerClient
             .ConfigureAwait(false);
         if (token is not null)
             return token;
-        token = await AcquireInteractiveToken(resource, scope, account, cancellationToken)
+        return await AcquireInteractiveToken(resource, scope, account, cancellationToken)
             .ConfigureAwait(false);
-        return token;
     }
 
     /// <summary>
@@ -260,8 +256,7 @@ public partial class WebAccountManagerClient
         {
             // The XML declaration is not included in the XDocument.ToString output.
             var document = XDocument.Parse(source);
-            var result = document.ToString(SaveOptions.None);
-            return result;
+            return document.ToString(SaveOptions.None);
         }
         catch
         {
