@@ -9,7 +9,7 @@ using Valnovan.Monitoring.Agent.Model;
 
 namespace Valnovan.Monitoring.Agent.Services
 {
-    /// <summary>Represents a request for an application identity.</summary>
+    /// <summary>Represents a request for an application logo.</summary>
     public class ApplicationLogoRequest : LogoRequest
     {
         /// <summary>Gets the default size of icons.</summary>

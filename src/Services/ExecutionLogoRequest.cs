@@ -8,7 +8,7 @@ using Valnovan.Monitoring.Agent.Model;
 
 namespace Valnovan.Monitoring.Agent.Services
 {
-    /// <summary>Represents a request for an execution identity.</summary>
+    /// <summary>Represents a request for an execution logo.</summary>
     public class ExecutionLogoRequest : LogoRequest
     {
         /// <summary>Gets the default size of icons.</summary>

@@ -8,7 +8,7 @@ using Valnovan.Monitoring.Agent.Model;
 
 namespace Valnovan.Monitoring.Agent.Services
 {
-    /// <summary>Represents a request for an installation identity.</summary>
+    /// <summary>Represents a request for an installation logo.</summary>
     public class InstallationLogoRequest : LogoRequest
     {
         /// <summary>Gets the default size of icons.</summary>

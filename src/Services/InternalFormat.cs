@@ -31,7 +31,7 @@ namespace Valnovan.Monitoring.Agent.Services
         /// <param name="endpoint">The endpoint.</param>
         /// <param name="resolver">The logo resolver.</param>
         /// <param name="settings">The reporting settings.</param>
-        /// <param name="reference">The current network state.</param>
+        /// <param name="reference">The agent that made the previous snapshot the service holds, if any.</param>
         /// <returns>The reporting handler.</returns>
         public static IReportingHandler Create(IEndpointClient endpoint, ILogoResolver resolver, ReportingSettings settings, ProcessInformation? reference = default)
             => new ReportingHandler<ReferentialReport.CompactFrames>(new InternalFormat(), endpoint, resolver, reference) { Settings = settings };

@@ -7,7 +7,7 @@ using Valnovan.Monitoring.Agent.Model;
 
 namespace Valnovan.Monitoring.Agent.Services
 {
-    /// <summary>Represents a request for an identity.</summary>
+    /// <summary>Represents a request for a logo.</summary>
     [JsonPolymorphic(TypeDiscriminatorPropertyName = nameof(Type))]
     [JsonDerivedType(typeof(PackageLogoRequest     ), nameof(PackageLogoRequest     .Package      ))]
     [JsonDerivedType(typeof(ApplicationLogoRequest ), nameof(ApplicationLogoRequest .Application  ))]
@@ -15,7 +15,7 @@ namespace Valnovan.Monitoring.Agent.Services
     [JsonDerivedType(typeof(InstallationLogoRequest), "Installation")]
     public abstract class LogoRequest
     {
-        /// <summary>Attempts to resolve the identity.</summary>
+        /// <summary>Attempts to resolve the logo.</summary>
         /// <param name="resolver">The resolver.</param>
         /// <param name="cancellationToken">The token to monitor for cancellation requests. The default is <see cref="CancellationToken.None" />.</param>
         /// <returns>A task representing the operation.</returns>

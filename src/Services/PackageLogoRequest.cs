@@ -9,7 +9,7 @@ using Valnovan.Monitoring.Agent.Model;
 
 namespace Valnovan.Monitoring.Agent.Services
 {
-    /// <summary>Represents a request for a package identity.</summary>
+    /// <summary>Represents a request for a package logo.</summary>
     public class PackageLogoRequest : LogoRequest
     {
         /// <summary>Gets the default size of icons.</summary>
