@@ -83,11 +83,11 @@ public static partial class NetworkMonitor
                 ClassContexts.InProcessServer
                 | ClassContexts.LocalServer,
                 typeof(INetworkListManager).GUID,
-                out INetworkListManager ret);
+                out INetworkListManager manager);
 
             Marshal.ThrowExceptionForHR(result);
 
-            return ret;
+            return manager;
         }
 
         public static void ReleaseNetworkListManager(INetworkListManager manager)

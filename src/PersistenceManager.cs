@@ -15,13 +15,13 @@ public static class PersistenceManager
             return "/Library/Application Support/Valnovan/Agent";
         }
 
-        string commonDataDirectoryRootPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+        string dataDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
         // An unrooted per-user path falls back to the shared data folder.
-        if (!Path.IsPathRooted(commonDataDirectoryRootPath))
+        if (!Path.IsPathRooted(dataDirectory))
         {
-            commonDataDirectoryRootPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            dataDirectory = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
         }
 
-        return Path.Join(commonDataDirectoryRootPath, "Valnovan", "Agent");
+        return Path.Join(dataDirectory, "Valnovan", "Agent");
     }
 }

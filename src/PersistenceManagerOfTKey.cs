@@ -96,10 +96,10 @@ public class PersistenceManager<TKey>
     private static Aes CreateAlgorithm(
             ReadOnlySpan<byte> password, ReadOnlySpan<byte> salt)
     {
-        var a = Aes.Create();
-        a.Key = Rfc2898DeriveBytes
+        var aes = Aes.Create();
+        aes.Key = Rfc2898DeriveBytes
                 .Pbkdf2(password, salt, 10, HashAlgorithmName.SHA1, 32);
-        return a;
+        return aes;
     }
 
     /// <summary>
@@ -108,23 +108,23 @@ public class PersistenceManager<TKey>
     protected virtual string? TryRead(TKey key)
     {
         var path = GetPath(key);
-        var enc = Encoding.UTF8;
+        var encoding = Encoding.UTF8;
         try
         {
             if (!File.Exists(path))
                 return null;
-            var content = File.ReadAllText(path, enc);
+            var content = File.ReadAllText(path, encoding);
             if (this.Password == null) // no password = no encryption
                 return content;
             if (content.Length < 36) // too small!
                 return null;
-            var pb = enc.GetBytes(this.Password);
-            var sa = Convert.FromBase64String(content[ 0..12]);
+            var password = encoding.GetBytes(this.Password);
+            var salt = Convert.FromBase64String(content[ 0..12]);
             var iv = Convert.FromBase64String(content[12..36]);
-            var ct = Convert.FromBase64String(content[36..  ]);
-            using var a = CreateAlgorithm(pb, sa);
-            var buffer = a.DecryptCbc(ct, iv, PaddingMode.PKCS7);
-            return enc.GetString(buffer);
+            var cipher = Convert.FromBase64String(content[36..  ]);
+            using var aes = CreateAlgorithm(password, salt);
+            var buffer = aes.DecryptCbc(cipher, iv, PaddingMode.PKCS7);
+            return encoding.GetString(buffer);
         } catch
         {
             return null;
@@ -174,7 +174,7 @@ public class PersistenceManager<TKey>
     protected virtual void TryWrite(TKey key, string? content)
     {
         var path = GetPath(key);
-        var enc = Encoding.UTF8;
+        var encoding = Encoding.UTF8;
         try
         {
             if (content == null)
@@ -183,22 +183,22 @@ public class PersistenceManager<TKey>
             } else {
                 if (this.Password != null) // null = no encryption
                 {
-                    var pb = enc.GetBytes(this.Password);
+                    var password = encoding.GetBytes(this.Password);
                     // Note: 8 byte SALT is 64 bits
-                    var sa = RandomNumberGenerator.GetBytes(8);
+                    var salt = RandomNumberGenerator.GetBytes(8);
                     // Note: 16 byte IV is 128 bits
                     var iv = RandomNumberGenerator.GetBytes(16);
-                    var pt = enc.GetBytes(content); // plain text
-                    using var a = CreateAlgorithm(pb, sa);
-                    var ct = a.EncryptCbc(pt, iv, PaddingMode.PKCS7);
-                    content = Convert.ToBase64String(sa)
+                    var plain = encoding.GetBytes(content);
+                    using var aes = CreateAlgorithm(password, salt);
+                    var cipher = aes.EncryptCbc(plain, iv, PaddingMode.PKCS7);
+                    content = Convert.ToBase64String(salt)
                             + Convert.ToBase64String(iv)
-                            + Convert.ToBase64String(ct);
+                            + Convert.ToBase64String(cipher);
                 }
                 var dir = Path.GetDirectoryName(path);
                 if (dir != null) // avoid null reference warning
                     Directory.CreateDirectory(dir);
-                File.WriteAllText(path, content, enc);
+                File.WriteAllText(path, content, encoding);
             }
         } catch
         {
@@ -249,8 +249,8 @@ public class PersistenceManager<TKey>
                 var result = new List<TKey>(paths.Length);
                 foreach (var path in paths.OrderBy(File.GetLastWriteTimeUtc))
                 {
-                    if (TryGetKey(path, out var k))
-                        result.Add(k);
+                    if (TryGetKey(path, out var key))
+                        result.Add(key);
                 }
                 return result;
             } catch

@@ -58,9 +58,9 @@ public sealed record ExecutableInstance
     {
         foreach (var file in files)
         {
-            var i = TryFromFile(file);
-            if (i is not null)
-                yield return i;
+            var instance = TryFromFile(file);
+            if (instance is not null)
+                yield return instance;
         }
     }
 
