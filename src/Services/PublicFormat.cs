@@ -280,9 +280,9 @@ public class PublicFormat : ReportingFormat<ReferentialReport.ExpandedFrames>
 
         // Entries that are not objects, have an unknown type or lack a required field are dropped
         // without error. The rest keep their order.
-        var logos = icons.Select(i => (i, TryGetLogoRequest(i)))
-            .Where(a => a.Item2 is not default(Model.LogoRequest))
-            .Select(a => a.Item2!)
+        var logos = icons.Select(i => (i, request: TryGetLogoRequest(i)))
+            .Where(a => a.request is not default(Model.LogoRequest))
+            .Select(a => a.request!)
             .ToList();
         
         return new ReportInformation { Logos = logos.AsRecord() };
